@@ -1,0 +1,57 @@
+using System;
+using System.Linq;
+using System.Windows;
+using System.Windows.Threading;
+using Coletor.Base;
+using Coletor.MV;
+
+namespace Coletor.View
+{
+
+    public partial class EnderecoConfigView
+    {
+        public BaseWindow Win { get; set; }
+
+        public EnderecoConfigViewModel viewModel
+        {
+            get
+            {
+                return (EnderecoConfigViewModel)Win.viewModel;
+            }
+            set
+            {
+                Win.viewModel = value;
+            }
+        }
+
+        public EnderecoConfigView()
+        {
+            Win = new BaseWindow();
+            InitializeComponent();
+            viewModel = new EnderecoConfigViewModel();
+            DataContext = viewModel;
+            // The view model may set Erro while loading, and it is shown once the window is built.
+            if (!string.IsNullOrEmpty(viewModel.Erro))
+            {
+                MessageBox.Show(viewModel.Erro);
+            }
+        }
+
+        private void Button_Click(object sender, RoutedEventArgs e)
+        {
+            var result = viewModel.Salvar();
+
+            // A result of exactly true counts as success; anything else shows the collected
+            // errors.
+            if (result.Result == true)
+            {
+                MessageBox.Show("Salvo com sucesso.", "Sucesso", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+            }
+            else
+            {
+                MessageBox.Show(string.Join(Environment.NewLine, result.Exceptions.Select(c => c.Description).ToList()), "Erro", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+            }
+        }
+    }
+
+}
