@@ -8,9 +8,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Threading;
-using Utility.Clone;
 using Utility.Extensions;
-using Utility.Helper;
 using Utility.Sound;
 using Coletor.View;
 

@@ -17,7 +17,6 @@ using System.Windows.Media.Animation;
 using System.Windows.Threading;
 using Utility.Comunication;
 using Utility.Extensions;
-using Utility.Monitor;
 using Utility.Sound;
 
 namespace Coletor.View

@@ -225,13 +225,13 @@ namespace Coletor.View
             // quantity.
             if (tmp == 2)
             {
-                Utility.Sound.Beep.AssincronoBeep(Utility.Sound.TypeSound.erro);
+                Utility.Sound.Beep.AssincronoBeep(Utility.Sound.TypeSound.Erro);
                 MessageBox.Show("Codigo de barra inválido ou produto não está nesta conferência.", "Erro", MessageBoxButton.OK);
                 viewModel.CodigoBarra = "";
             }
             else if (tmp == 1)
             {
-                Utility.Sound.Beep.AssincronoBeep(Utility.Sound.TypeSound.erro);
+                Utility.Sound.Beep.AssincronoBeep(Utility.Sound.TypeSound.Erro);
                 MessageBox.Show("Esse produto ja possui a quantidade ideal.", "Erro", MessageBoxButton.OK);
                 viewModel.CodigoBarra = "";
             }

@@ -1,0 +1,9 @@
+using Coruja.Enum;
+
+namespace Coruja.Model
+{
+    public class ConferenciaConfigModel
+    {
+        public TipoEmbalagemEnum TipoEmbalagem { get; set; }
+    }
+}

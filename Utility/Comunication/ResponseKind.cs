@@ -1,0 +1,7 @@
+namespace Utility.Comunication
+{
+    public enum ResponseKind
+    {
+        ERROR
+    }
+}

@@ -1,0 +1,7 @@
+namespace Utility.Security
+{
+    public enum CryptProvider
+    {
+        DES
+    }
+}

@@ -1,0 +1,10 @@
+namespace Utility.Sound
+{
+    public enum TypeSound
+    {
+        PRODUTO,
+        SUCCESS,
+        Sucesso,
+        Erro
+    }
+}
