@@ -53,10 +53,20 @@ namespace Coruja.Servico
                 {
                     return;
                 }
-                Responder(contexto);
+                try
+                {
+                    Responder(contexto);
+                }
+                catch (Exception ex)
+                {
+                    Console.WriteLine(ex.Message);
+                }
             }
         }
 
+        /// <summary>
+        /// Answers 404 to an unknown method and 500 to a request that can't be read.
+        /// </summary>
         private void Responder(HttpListenerContext contexto)
         {
             string metodo = contexto.Request.Url.Segments.Last();
@@ -70,7 +80,10 @@ namespace Coruja.Servico
                 }
                 else
                 {
-                    new XmlSerializer(resposta.GetType()).Serialize(contexto.Response.OutputStream, resposta);
+                    MemoryStream corpo = new MemoryStream();
+                    new XmlSerializer(resposta.GetType()).Serialize(corpo, resposta);
+                    contexto.Response.Close(corpo.ToArray(), false);
+                    return;
                 }
             }
             catch (Exception ex)
