@@ -127,6 +127,7 @@ namespace Coletor.MV
             ItensValidacao = new ObservableCollection<ProdutoModel>();
             ItensCaixa = new ObservableCollection<CaixaModel>();
             _pacote = new PedidoModel();
+            _enderecoConfig = new EnderecoConfigModel();
         }
 
         /// <summary>
@@ -139,6 +140,7 @@ namespace Coletor.MV
             ItensCaixa = new ObservableCollection<CaixaModel>();
             ItensValidacao = new ObservableCollection<ProdutoModel>();
             _pacote = new PedidoModel();
+            _enderecoConfig = new EnderecoConfigModel();
         }
         #endregion
 
@@ -477,7 +479,7 @@ namespace Coletor.MV
 
                 PacoteLocal local = new PacoteLocal();
                 // The same value is passed as both Codigo and NFSaida for the lookup.
-                Utility.Comunication.MessageResponse<PacoteLocalModel> respLocal = local.GetPacote(new PacoteLocalModel() { Codigo = Pacote.Codigo, NFSaida = Pacote.Codigo, Usuario = UsuarioLogado.Cnpj });
+                Utility.Comunication.MessageResponse<PacoteLocalModel> respLocal = local.GetPacote(new PacoteLocalModel() { Codigo = Pacote.Codigo, NFSaida = Pacote.Codigo, Usuario = UsuarioLogado.Login });
                 Utility.Comunication.MessageResponse<EnderecoConfigModel> respEndConfig = local.GetEnderecoConfig();
                 if (respEndConfig.Result != null)
                 {

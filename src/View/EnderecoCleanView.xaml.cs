@@ -34,6 +34,8 @@ namespace Coletor.View
         /// </summary>
         public void alterDisplayMember()
         {
+            // Filled here, since the caller sets Itens and Tipo after the window is built.
+            cbxItens.ItemsSource = viewModel.ItensEnderecos;
             if (viewModel.isReferencia())
             {
                 cbxItens.DisplayMemberPath = "DescricaoReferencia";

@@ -4,6 +4,7 @@ using System.Windows;
 using System.Windows.Threading;
 using Coletor.Base;
 using Coletor.MV;
+using Coruja.Enum;
 
 namespace Coletor.View
 {
@@ -30,6 +31,8 @@ namespace Coletor.View
             InitializeComponent();
             viewModel = new EnderecoConfigViewModel();
             DataContext = viewModel;
+            // The combo's values are the enum's short keys, so the choice is cast both ways here.
+            cbxTipoEmbalagem.SelectedValue = (short)viewModel.ConferenciaConfig.TipoEmbalagem;
             // The view model may set Erro while loading, and it is shown once the window is built.
             if (!string.IsNullOrEmpty(viewModel.Erro))
             {
@@ -39,6 +42,7 @@ namespace Coletor.View
 
         private void Button_Click(object sender, RoutedEventArgs e)
         {
+            viewModel.ConferenciaConfig.TipoEmbalagem = (TipoEmbalagemEnum)(short)cbxTipoEmbalagem.SelectedValue;
             var result = viewModel.Salvar();
 
             // A result of exactly true counts as success; anything else shows the collected

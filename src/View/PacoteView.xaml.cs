@@ -248,9 +248,9 @@ namespace Coletor.View
                             LiberarTentativasViewModel liberarTentativasViewModel = new LiberarTentativasViewModel();                            
 
                             // The dialog is shown again on every pass for as long as Liberado
-                            // stays true, and the flag is read back from the dialog's own view
-                            // model after each ShowDialog returns.
-                            while (liberarTentativasViewModel.Liberado)
+                            // stays false (the box is not released), and the flag is read back
+                            // from the dialog's own view model after each ShowDialog returns.
+                            while (!liberarTentativasViewModel.Liberado)
                             {
                                 liberarTentativasViewModel.Mensagem = "Contate o suporte, pois o processo foi travado pelas varias tentativas";
 
