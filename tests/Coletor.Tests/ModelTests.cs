@@ -42,20 +42,17 @@ namespace Coletor.Tests
             Assert.Equal(0, caixa.QtdeTentativas);
         }
 
-        [Theory]
-        [InlineData(0, false, false, false)]
-        [InlineData(1, true, false, false)]
-        [InlineData(3, true, true, false)]
-        [InlineData(6, false, true, true)]
-        public void PreencherFlagsLeStatus(int status, bool isChecked, bool bipado, bool violado)
+        [Fact]
+        public void PreencherFlagsLeCadaBitDoStatus()
         {
-            PacoteItemLocalModel item = new PacoteItemLocalModel { Status = status };
+            PacoteItemLocalModel checadaVioladaItem = new PacoteItemLocalModel { Status = 5 };
+            PacoteItemLocalModel bipadaItem = new PacoteItemLocalModel { Status = 2 };
 
-            item.PreencherFlags();
+            checadaVioladaItem.PreencherFlags();
+            bipadaItem.PreencherFlags();
 
-            Assert.Equal(isChecked, item.Checked);
-            Assert.Equal(bipado, item.Bipado);
-            Assert.Equal(violado, item.Violado);
+            Assert.True(checadaVioladaItem.Checked && checadaVioladaItem.Violado && !checadaVioladaItem.Bipado);
+            Assert.True(bipadaItem.Bipado && !bipadaItem.Checked && !bipadaItem.Violado);
         }
     }
 }

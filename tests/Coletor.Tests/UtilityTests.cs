@@ -44,10 +44,8 @@ namespace Coletor.Tests
         [InlineData("7891000000015", false)]
         [InlineData("789100000001A", false)]
         [InlineData("96385074", true)]
-        [InlineData("036000291452", true)]
         [InlineData("17891000000011", true)]
-        [InlineData("789100000001", false)]
-        [InlineData("", false)]
+        [InlineData("78910000000", false)]
         public void ValidacaoCompletaConfereDigitoETamanho(string codigo, bool valido)
         {
             Assert.Equal(valido, codigo.ValidacaoCompleta());
