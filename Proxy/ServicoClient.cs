@@ -23,15 +23,11 @@ namespace Proxy
 
         protected TResposta Enviar<TResposta>(string metodo, object argumento)
         {
-            ByteArrayContent conteudo = new ByteArrayContent(new byte[0]);
+            MemoryStream corpo = new MemoryStream();
             if (argumento != null)
-            {
-                MemoryStream corpo = new MemoryStream();
                 new XmlSerializer(argumento.GetType()).Serialize(corpo, argumento);
-                conteudo = new ByteArrayContent(corpo.ToArray());
-            }
 
-            using (HttpResponseMessage resposta = http.PostAsync(_url + metodo, conteudo).GetAwaiter().GetResult())
+            using (HttpResponseMessage resposta = http.PostAsync(_url + metodo, new ByteArrayContent(corpo.ToArray())).GetAwaiter().GetResult())
             {
                 if (resposta.StatusCode != HttpStatusCode.OK)
                     throw new WebException("O serviço respondeu " + (int)resposta.StatusCode + " a " + metodo + ".");
