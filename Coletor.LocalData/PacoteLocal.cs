@@ -79,17 +79,20 @@ namespace Coletor.LocalData
         }
 
         /// <summary>
-        /// Stores the item, replacing the one with the same PacoteId, Caixa, Pedido and
-        /// CodigoBarra; Status is set from its flags.
+        /// Stores the item, replacing in its place the one with the same PacoteId, Caixa, Pedido
+        /// and CodigoBarra; Status is set from its flags.
         /// </summary>
         public MessageResponse<bool> SalvarItem(PacoteItemLocalModel item)
         {
             return Executar(() =>
             {
                 List<PacoteItemLocalModel> itens = new List<PacoteItemLocalModel>().AbrirXml(_itens);
-                itens.RemoveAll(c => c.PacoteId == item.PacoteId && c.Caixa == item.Caixa && c.Pedido == item.Pedido && c.CodigoBarra == item.CodigoBarra);
+                int indice = itens.FindIndex(c => c.PacoteId == item.PacoteId && c.Caixa == item.Caixa && c.Pedido == item.Pedido && c.CodigoBarra == item.CodigoBarra);
                 item.Status = Status(item);
-                itens.Add(item);
+                if (indice < 0)
+                    itens.Add(item);
+                else
+                    itens[indice] = item;
                 itens.SalvarXml(_itens);
                 return true;
             });

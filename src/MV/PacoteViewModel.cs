@@ -1865,6 +1865,7 @@ namespace Coletor.MV
                 TamanhoDesc = i.Tamanho,
                 CodigoBarra = i.CodigoBarra,
                 Preco = i.Preco,
+                Endereco = i.Endereco,
                 ItemImpressao = i.ItemImpressao
             });
         }

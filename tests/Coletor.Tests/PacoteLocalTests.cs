@@ -51,9 +51,12 @@ namespace Coletor.Tests
         public void ItemSalvoDuasVezesESubstituido()
         {
             local.SalvarItem(Item(1, "100001", "7891000000014", 1));
+            local.SalvarItem(Item(1, "100001", "7891000000090", 0));
             local.SalvarItem(Item(1, "100001", "7891000000014", 2));
 
-            Assert.Equal(2, local.GetPacoteAbertoItens(new PacoteItemLocalModel { PacoteId = 1 }).Result.Single().QtdeValidado);
+            var itens = local.GetPacoteAbertoItens(new PacoteItemLocalModel { PacoteId = 1 }).Result;
+            Assert.Equal(new[] { "7891000000014", "7891000000090" }, itens.Select(c => c.CodigoBarra));
+            Assert.Equal(2, itens[0].QtdeValidado);
         }
 
         [Fact]
