@@ -344,7 +344,7 @@ namespace Coletor.View
             else
             {
                 MessageBox.Show("Existem caixas que não foram conferidos.");
-                this.Focus();
+                dispatcher.Invoke(new Action(() => { this.Focus(); }));
             }
         }
 

@@ -201,15 +201,19 @@ namespace Coletor.View
             {
                 this.dgItensValidacao.SelectedItem = item;
 
-                // ContainerFromIndex returns null for rows that are virtualized off screen.
+                // ContainerFromIndex returns null for rows that are virtualized off screen, so
+                // the background is reset only when a container exists.
                 DataGridRow row = (DataGridRow)dgItensValidacao.ItemContainerGenerator.ContainerFromIndex(dgItensValidacao.SelectedIndex);
-                if (item.QtdeRestante == 0)
+                if (row != null)
                 {
-                    row.Background = Brushes.GreenYellow;
-                }
-                else
-                {
-                    row.Background = Brushes.Transparent;
+                    if (item.QtdeRestante == 0)
+                    {
+                        row.Background = Brushes.GreenYellow;
+                    }
+                    else
+                    {
+                        row.Background = Brushes.Transparent;
+                    }
                 }
                 // Resetting to -1 keeps the scan highlight from looking like a user selection.
                 dgItensValidacao.SelectedIndex = -1;
