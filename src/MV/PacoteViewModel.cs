@@ -115,7 +115,7 @@ namespace Coletor.MV
         }
         public ObservableCollection<CaixaModel> ItensCaixa { get; set; }
         public ObservableCollection<EnderecoTipoModel> EnderecosTipos { get; set; }
-        #region CONTRUTOR
+        #region CONSTRUTOR
 
         /// <summary>
         /// All collections start empty rather than null, so the LINQ in the getters can run before
@@ -144,7 +144,7 @@ namespace Coletor.MV
         }
         #endregion
 
-        #region PROPERTIESclear
+        #region PROPERTIES
         private PedidoModel _pacote;
         public PedidoModel Pacote
         {
@@ -767,9 +767,9 @@ namespace Coletor.MV
                                 confirmar.Owner = window;
                                 confirmar.ShowDialog();
 
-                                if (!string.IsNullOrEmpty(confirmar.Confimado) )
+                                if (!string.IsNullOrEmpty(confirmar.Confirmado) )
                                 {
-                                    retornoConfirmar = confirmar.Confimado;                                    
+                                    retornoConfirmar = confirmar.Confirmado;                                    
                                 }
                             }
                            

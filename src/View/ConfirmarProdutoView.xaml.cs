@@ -34,7 +34,7 @@ namespace Coletor.View
         /// Set only when two consecutive valid scans match; stays null if the window is closed any
         /// other way.
         /// </summary>
-        public String Confimado { get; set; }
+        public String Confirmado { get; set; }
 
         public ConfirmarProdutoView()
         {
@@ -72,7 +72,7 @@ namespace Coletor.View
                     // Ultimo beforehand.
                     if (text.Trim() == Ultimo.Trim())
                     {
-                        Confimado = text.Trim();
+                        Confirmado = text.Trim();
                         this.Close();
                     }
                     else

@@ -70,7 +70,7 @@ namespace Coletor.View
                 ((dynamic)DataContext).Password = ((PasswordBox)sender).Password;
         }
 
-        private void cbxItens_KeyUp(object sender, KeyEventArgs e)
+        private void pwdSenha_KeyUp(object sender, KeyEventArgs e)
         {
             if (e.Key == Key.Return)
             {

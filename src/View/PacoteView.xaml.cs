@@ -146,7 +146,7 @@ namespace Coletor.View
             }
         }
 
-        private void Button_VerificarCAixa(object sender, RoutedEventArgs e)
+        private void Button_VerificarCaixa(object sender, RoutedEventArgs e)
         {
             // A box can be finished only when a box is selected and at least one scanned item has
             // a validated quantity above zero.
@@ -348,7 +348,7 @@ namespace Coletor.View
             }
         }
 
-        private void AtualizarPacoteDispacher(Dispatcher dispatcher)
+        private void AtualizarPacoteDispatcher(Dispatcher dispatcher)
         {
             // AtualizarPacote runs off the UI thread; the grid is rebound and the popup closed
             // before any errors are shown.
@@ -374,7 +374,7 @@ namespace Coletor.View
             }
         }
         
-        private void CancelarPacoteDispacher(Dispatcher dispatcher)
+        private void CancelarPacoteDispatcher(Dispatcher dispatcher)
         {
 
             viewModel.CancelarPacote(dispatcher);
@@ -401,7 +401,7 @@ namespace Coletor.View
             });
         }
 
-        private void CancelarCaixaDispacher(Dispatcher dispatcher)
+        private void CancelarCaixaDispatcher(Dispatcher dispatcher)
         {
 
             viewModel.CancelarCaixa(dispatcher);
@@ -429,7 +429,7 @@ namespace Coletor.View
         {
             Dispatcher dispatcher = Dispatcher.CurrentDispatcher;
 
-            this.Win.AssincronoMetodo(openPopUp, () => AtualizarPacoteDispacher(dispatcher), () => {
+            this.Win.AssincronoMetodo(openPopUp, () => AtualizarPacoteDispatcher(dispatcher), () => {
 
                 ChangeDispatcher(dispatcher);
                 AtualizarCoresdgItensCaixa();
@@ -443,56 +443,56 @@ namespace Coletor.View
 
             // Two independent jobs are started: the scan itself, and a second one that waits two
             // seconds and then clears Erro, so an error message stays visible only briefly.
-            this.Win.AssincronoMetodo(setExecuting, () => AtualizarGridDispacher(dispatcher), () => ChangeDispatcher(dispatcher));
-            this.Win.AssincronoMetodoSemLoad(setExecuting, () => LimparErroDispacher(dispatcher));
+            this.Win.AssincronoMetodo(setExecuting, () => AtualizarGridDispatcher(dispatcher), () => ChangeDispatcher(dispatcher));
+            this.Win.AssincronoMetodoSemLoad(setExecuting, () => LimparErroDispatcher(dispatcher));
         }
 
         public void CancelarPacoteAssincrono()
         {
-            Dispatcher dispacther = Dispatcher.CurrentDispatcher;
+            Dispatcher dispatcher = Dispatcher.CurrentDispatcher;
 
-            this.Win.AssincronoMetodo(openPopUp, () => CancelarPacoteDispacher(dispacther), () => ChangeDispatcher(dispacther));
+            this.Win.AssincronoMetodo(openPopUp, () => CancelarPacoteDispatcher(dispatcher), () => ChangeDispatcher(dispatcher));
         }
 
         public void CancelarCaixaAssincrono()
         {
-            Dispatcher dispacther = Dispatcher.CurrentDispatcher;
+            Dispatcher dispatcher = Dispatcher.CurrentDispatcher;
 
-            this.Win.AssincronoMetodo(openPopUp, () => CancelarCaixaDispacher(dispacther), () => ChangeDispatcher(dispacther));
+            this.Win.AssincronoMetodo(openPopUp, () => CancelarCaixaDispatcher(dispatcher), () => ChangeDispatcher(dispatcher));
         }
 
         public void CancelarPacoteAssincronoESair()
         {
-            Dispatcher dispacther = Dispatcher.CurrentDispatcher;
+            Dispatcher dispatcher = Dispatcher.CurrentDispatcher;
 
             this.Win.AssincronoMetodo(openPopUp, () => 
             {
-                dispacther.Invoke(new Action(() => 
+                dispatcher.Invoke(new Action(() => 
                 {
                     this.Close();
                 }));
-            }, () => ChangeDispatcher(dispacther));
+            }, () => ChangeDispatcher(dispatcher));
         }
 
         public void SalvarLoteAssincrono()
         {
-            Dispatcher dispacther = Dispatcher.CurrentDispatcher;
+            Dispatcher dispatcher = Dispatcher.CurrentDispatcher;
 
-            this.Win.AssincronoMetodo(openPopUp, () => SalvarLote(dispacther), () => ChangeDispatcher(dispacther));
+            this.Win.AssincronoMetodo(openPopUp, () => SalvarLote(dispatcher), () => ChangeDispatcher(dispatcher));
         }
 
         public void ImprimirFaltanteAssincrono()
         {
-            Dispatcher dispacther = Dispatcher.CurrentDispatcher;
+            Dispatcher dispatcher = Dispatcher.CurrentDispatcher;
 
-            this.Win.AssincronoMetodo(openPopUp, () => ImprimirFaltante(dispacther), () => ChangeDispatcher(dispacther));
+            this.Win.AssincronoMetodo(openPopUp, () => ImprimirFaltante(dispatcher), () => ChangeDispatcher(dispatcher));
         }
 
-        private void AtualizarGridDispacher(Dispatcher dispacher)
+        private void AtualizarGridDispatcher(Dispatcher dispatcher)
         {            
             // The executing/selected state is reset before the scan is routed, so the mode flags
             // read below reflect the current stage of the conference.
-            dispacher.Invoke(new Action(() => 
+            dispatcher.Invoke(new Action(() => 
             {
                 this.viewModel.ChangeNotSelectedOrNotExecuting();
             }));                                   
@@ -501,14 +501,14 @@ namespace Coletor.View
             // opening a box. If no mode flag is set, the scan is refused with an error.
             if (this.viewModel.IsConferenciaCaixa)
             {
-                dispacher.Invoke(new Action(() => 
+                dispatcher.Invoke(new Action(() => 
                 {
                     AtualizarGridCaixa();
                 }));                
             }
             else if (this.viewModel.IsConferenciaProduto)
             {
-                dispacher.Invoke(new Action(() =>
+                dispatcher.Invoke(new Action(() =>
                 {
                     AtualizarGrid();
                 }));             
@@ -519,7 +519,7 @@ namespace Coletor.View
                 // on; the code field is cleared and the operator is told to finish.
                 if (this.viewModel.IsAllCaixaConf)
                 {
-                    dispacher.Invoke(new Action(() => 
+                    dispatcher.Invoke(new Action(() => 
                     {
                         MessageBox.Show("Todas as caixas já foram conferidas, finalize a conferência.");
                         this.viewModel.CodigoBarra = "";
@@ -527,7 +527,7 @@ namespace Coletor.View
                 }
                 else
                 {
-                    dispacher.Invoke(new Action(() =>
+                    dispatcher.Invoke(new Action(() =>
                     {
                         OpenCaixa();
                     }));
@@ -535,14 +535,14 @@ namespace Coletor.View
             }
             else
             {
-                dispacher.Invoke(new Action(() => 
+                dispatcher.Invoke(new Action(() => 
                 {
                     MessageBox.Show("Erro na seleção de caixa");
                 }));                
             }
         }       
         
-        private void LimparErroDispacher(Dispatcher dispatcher)
+        private void LimparErroDispatcher(Dispatcher dispatcher)
         {
             System.Threading.Thread.Sleep(2000);
             dispatcher.Invoke(new Action(() => 
@@ -799,7 +799,7 @@ namespace Coletor.View
                     // clear Pacote.
                     string codigo = this.viewModel.Pacote.Caixa;
 
-                    this.CancelarPacoteDispacher(dispatcher);
+                    this.CancelarPacoteDispatcher(dispatcher);
 
                     //caminho para permitir continuar a conferencia
                     MessageBoxResult r = MessageBox.Show("Continuar conferindo a caixa " + codigo + ".", "Conferência", System.Windows.MessageBoxButton.YesNo);

@@ -40,18 +40,18 @@ namespace Coletor.View
 
         private void dgItens_LoadingRow(object sender, DataGridRowEventArgs e)
         {
-            ProdutoModel tmp = e.Row.DataContext as ProdutoModel;
-            if (tmp != null)
+            ProdutoModel produto = e.Row.DataContext as ProdutoModel;
+            if (produto != null)
             {
                 // Colours by validated count: green when it equals the expected count, orange-red
                 // when it is over, red when it is under.
-                if (tmp.Qtde == tmp.QtdeValidado)
+                if (produto.Qtde == produto.QtdeValidado)
                 {
                     e.Row.Background = Brushes.GreenYellow;
                 }
-                else if (tmp.Qtde < tmp.QtdeValidado)
+                else if (produto.Qtde < produto.QtdeValidado)
                     e.Row.Background = new SolidColorBrush(Colors.OrangeRed);
-                else if (tmp.Qtde > tmp.QtdeValidado)
+                else if (produto.Qtde > produto.QtdeValidado)
                     e.Row.Background = new SolidColorBrush(Colors.Red);
 
             }
@@ -110,7 +110,7 @@ namespace Coletor.View
             // The flag is set before printing starts, so the exit check passes even if the report
             // later fails.
             viewModel.LiberarDevolucao = true;
-            this.ImprimirDevolucaAssincrono();
+            this.ImprimirDevolucaoAssincrono();
         }
 
         private void Button_ImprimirComplementacao(object sender, RoutedEventArgs e)
@@ -121,7 +121,7 @@ namespace Coletor.View
 
         #region Threading Methods
 
-        private void AtualizarPacoteDispacher(System.Windows.Threading.Dispatcher dispatcher)
+        private void AtualizarPacoteDispatcher(System.Windows.Threading.Dispatcher dispatcher)
         {
 
             var resp = viewModel.AtualizarPacote(dispatcher);
@@ -136,7 +136,7 @@ namespace Coletor.View
 
         }
 
-        private void CancelarPacoteDispacher(System.Windows.Threading.Dispatcher dispatcher)
+        private void CancelarPacoteDispatcher(System.Windows.Threading.Dispatcher dispatcher)
         {
             viewModel.CancelarPacote(dispatcher);
         }
@@ -147,7 +147,7 @@ namespace Coletor.View
             var dispatcher = System.Windows.Threading.Dispatcher.CurrentDispatcher;
 
             Win.AssincronoMetodo(this.openPopUp,
-                 () => { this.AtualizarPacoteDispacher(dispatcher); });
+                 () => { this.AtualizarPacoteDispatcher(dispatcher); });
         }
 
         public void AtualizarGridAssincrono()
@@ -155,36 +155,36 @@ namespace Coletor.View
             var dispatcher = System.Windows.Threading.Dispatcher.CurrentDispatcher;
 
             Win.AssincronoMetodo(this.setExecuting,
-                 () => { this.AtualizarGridDispacher(dispatcher); });
+                 () => { this.AtualizarGridDispatcher(dispatcher); });
         }
 
         public void CancelarPacoteAssincrono()
         {
-            var dispacther = System.Windows.Threading.Dispatcher.CurrentDispatcher;
+            var dispatcher = System.Windows.Threading.Dispatcher.CurrentDispatcher;
 
             Win.AssincronoMetodo(this.openPopUp,
-                 () => { this.CancelarPacoteDispacher(dispacther); });
+                 () => { this.CancelarPacoteDispatcher(dispatcher); });
         }
 
-        public void ImprimirDevolucaAssincrono()
+        public void ImprimirDevolucaoAssincrono()
         {
-            var dispacther = System.Windows.Threading.Dispatcher.CurrentDispatcher;
+            var dispatcher = System.Windows.Threading.Dispatcher.CurrentDispatcher;
 
             Win.AssincronoMetodo(this.openPopUp,
-                 () => { this.ImprimirDevolucao(dispacther); });
+                 () => { this.ImprimirDevolucao(dispatcher); });
         }
 
         public void ImprimirComplementacaoAssincrono()
         {
-            var dispacther = System.Windows.Threading.Dispatcher.CurrentDispatcher;
+            var dispatcher = System.Windows.Threading.Dispatcher.CurrentDispatcher;
 
             Win.AssincronoMetodo(this.openPopUp,
-                 () => { this.ImprimirComplementacao(dispacther); });
+                 () => { this.ImprimirComplementacao(dispatcher); });
         }
 
-        private void AtualizarGridDispacher(System.Windows.Threading.Dispatcher dispacher)
+        private void AtualizarGridDispatcher(System.Windows.Threading.Dispatcher dispatcher)
         {
-            dispacher.Invoke(new Action(() =>
+            dispatcher.Invoke(new Action(() =>
             {
                 AtualizarGrid();
             }));
@@ -221,35 +221,35 @@ namespace Coletor.View
 
             // The pending item is found before AtualizarItens changes the counts. Otherwise a scan
             // that completes an item would not find its row.
-            var item2 = viewModel.Itens.Where(c => c.CodigoBarra.Trim() == codBarra && c.QtdeValidado < c.Qtde).FirstOrDefault();
+            var itemPendente = viewModel.Itens.Where(c => c.CodigoBarra.Trim() == codBarra && c.QtdeValidado < c.Qtde).FirstOrDefault();
 
-            var tmp = viewModel.AtualizarItens(this);
+            var status = viewModel.AtualizarItens(this);
 
             // The return code 2 means an unknown barcode; 1 means the item already has its full
             // quantity.
-            if (tmp == 2)
+            if (status == 2)
             {
                 Utility.Sound.Beep.AssincronoBeep(Utility.Sound.TypeSound.Erro);
                 MessageBox.Show("Codigo de barra inválido ou produto não está nesta conferência.", "Erro", MessageBoxButton.OK);
                 viewModel.CodigoBarra = "";
             }
-            else if (tmp == 1)
+            else if (status == 1)
             {
                 Utility.Sound.Beep.AssincronoBeep(Utility.Sound.TypeSound.Erro);
                 MessageBox.Show("Esse produto ja possui a quantidade ideal.", "Erro", MessageBoxButton.OK);
                 viewModel.CodigoBarra = "";
             }
 
-            if (item2 != null)
+            if (itemPendente != null)
             {
                 try
                 {
-                    this.dgItensValidacao.SelectedItem = item2;
-                    this.dgItensValidacao.ScrollIntoView(item2);
+                    this.dgItensValidacao.SelectedItem = itemPendente;
+                    this.dgItensValidacao.ScrollIntoView(itemPendente);
                     // A row may not exist even after ScrollIntoView. The surrounding catch ignores
                     // the resulting exception, so the highlight is simply skipped.
                     DataGridRow row = (DataGridRow)dgItensValidacao.ItemContainerGenerator.ContainerFromIndex(dgItensValidacao.SelectedIndex);
-                    if (tmp == 1)
+                    if (status == 1)
                     {
                         row.Background = Brushes.Red;
                     }
@@ -264,16 +264,16 @@ namespace Coletor.View
                 {
                 }
             }
-            else if (tmp == 1)
+            else if (status == 1)
             {
                 try
                 {
                     // The item is already full, so it is searched for without the quantity filter
                     // to mark its row red.
-                    var tmpItem = viewModel.Itens.Where(c => c.CodigoBarra.Trim() == codBarra).FirstOrDefault();
+                    var itemCompleto = viewModel.Itens.Where(c => c.CodigoBarra.Trim() == codBarra).FirstOrDefault();
 
-                    this.dgItensValidacao.SelectedItem = tmpItem;
-                    this.dgItensValidacao.ScrollIntoView(tmpItem);
+                    this.dgItensValidacao.SelectedItem = itemCompleto;
+                    this.dgItensValidacao.ScrollIntoView(itemCompleto);
                     DataGridRow row = (DataGridRow)dgItensValidacao.ItemContainerGenerator.ContainerFromIndex(dgItensValidacao.SelectedIndex);
                     row.Background = Brushes.Red;
                     dgItensValidacao.SelectedIndex = -1;
