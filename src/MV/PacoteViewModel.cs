@@ -541,7 +541,6 @@ namespace Coletor.MV
                             // AtualizarCaixaItens rebuilds the box list from these items and
                             // chooses the flow step, so it must run after Itens is filled.
                             AtualizarTotaisBipados();
-                            var lista = ItensBipado;
                             AtualizarCaixaItens();
                         }));
                     }
@@ -720,8 +719,6 @@ namespace Coletor.MV
         /// </summary>
         public Int32 AtualizarItens(Window window = null)
         {
-            List<ProdutoModel> items = new List<ProdutoModel>();
-
             bool hasError = false;
             bool hasBipe = false;
             // The previous selection is captured before scanning and cleared only after a
@@ -1009,8 +1006,6 @@ namespace Coletor.MV
         /// </summary>
         public Int32 AtualizarItensOLD2(Window window = null)
         {
-            List<ProdutoModel> items = new List<ProdutoModel>();
-
             bool hasError = false;
             bool hasBipe = false;
             ProdutoModel selected = Itens.Where(c => c.IsSelected).FirstOrDefault();
@@ -1152,8 +1147,7 @@ namespace Coletor.MV
 
             AtualizarTotaisBipados();
 
-            Int32 retorno = hasBipe ? 0 : hasError ? 1 : 2;
-            return retorno;
+            return hasBipe ? 0 : hasError ? 1 : 2;
         }
 
         /// <summary>
@@ -1242,8 +1236,7 @@ namespace Coletor.MV
 
             AtualizarTotaisBipados();
 
-            Int32 retorno = hasBipe ? 0 : hasError ? 1 : 2;
-            return retorno;
+            return hasBipe ? 0 : hasError ? 1 : 2;
         }
 
         /// <summary>
@@ -1255,16 +1248,16 @@ namespace Coletor.MV
             if (Itens != null && Itens.Count > 0)
             {
                 QtdeBipado = Itens.Sum(c => c.QtdeValidado);
-                ValorBipado = Itens.Sum(c => (decimal)c.QtdeValidado * c.Preco);
+                ValorBipado = Itens.Sum(c => c.QtdeValidado * c.Preco);
 
                 if (Pacote != null)
                 {
                     Pacote.Qtde = Itens.Sum(c => c.Qtde);
-                    Pacote.Valor = Itens.Sum(c => (decimal)c.Qtde * c.Preco);
+                    Pacote.Valor = Itens.Sum(c => c.Qtde * c.Preco);
                     Pacote.QtdeExcesso = Itens.Sum(c => c.Excesso);
-                    Pacote.ValorExcesso = Itens.Sum(c => (decimal)c.Excesso * c.Preco);
+                    Pacote.ValorExcesso = Itens.Sum(c => c.Excesso * c.Preco);
                     Pacote.QtdeFalta = Itens.Sum(c => c.Falta);
-                    Pacote.ValorFalta = Itens.Sum(c => (decimal)c.Falta * c.Preco);
+                    Pacote.ValorFalta = Itens.Sum(c => c.Falta * c.Preco);
                 }
 
             }
@@ -1294,16 +1287,16 @@ namespace Coletor.MV
             if (ItensCaixaBipados != null && ItensCaixaBipados.Count > 0)
             {
                 QtdeBipado = ItensCaixaBipados.Sum(c => c.QtdeValidado);
-                ValorBipado = ItensCaixaBipados.Sum(c => (decimal)c.QtdeValidado * c.Preco);
+                ValorBipado = ItensCaixaBipados.Sum(c => c.QtdeValidado * c.Preco);
 
                 if (Pacote != null)
                 {
                     Pacote.Qtde = ItensCaixaBipados.Sum(c => c.Qtde);
-                    Pacote.Valor = ItensCaixaBipados.Sum(c => (decimal)c.Qtde * c.Preco);
+                    Pacote.Valor = ItensCaixaBipados.Sum(c => c.Qtde * c.Preco);
                     Pacote.QtdeExcesso = ItensCaixaBipados.Sum(c => c.Excesso);
-                    Pacote.ValorExcesso = ItensCaixaBipados.Sum(c => (decimal)c.Excesso * c.Preco);
+                    Pacote.ValorExcesso = ItensCaixaBipados.Sum(c => c.Excesso * c.Preco);
                     Pacote.QtdeFalta = ItensCaixaBipados.Sum(c => c.Falta);
-                    Pacote.ValorFalta = ItensCaixaBipados.Sum(c => (decimal)c.Falta * c.Preco);
+                    Pacote.ValorFalta = ItensCaixaBipados.Sum(c => c.Falta * c.Preco);
                 }
 
             }
@@ -1569,7 +1562,7 @@ namespace Coletor.MV
                     (from i in ItensCaixaSelected
                      join r in CaixaSelected.ListRecoferencia on i.CodigoBarra equals r.CodigoBarra
                      where i.QtdeValidado != r.QtdeValidado
-                     select new Tuple<ProdutoModel, ProdutoModel>(i, r)).Select(c => new Tuple<ProdutoModel, ProdutoModel>(c.Item1, c.Item2)).ToList();
+                     select new Tuple<ProdutoModel, ProdutoModel>(i, r)).ToList();
                 if (itensReconf.Count > 0 && (qtdeFaltaTemp > 0 || porcExcessoAtual > porcMaximaExcesso))
                 {
                     CaixaSelected.QtdeTentativas++;

@@ -832,7 +832,6 @@ namespace Coletor.View
 
         private void ImprimirFaltante()
         {
-            PacoteClient client = new PacoteClient();
             this.viewModel.Pacote.Itens = this.viewModel.Itens.ToList();
             
             PackingListRestante packing = new PackingListRestante();
@@ -842,7 +841,6 @@ namespace Coletor.View
 
         private void ImprimirFaltante(Dispatcher dispatcher)
         {
-            PacoteClient client = new PacoteClient();
             this.viewModel.Pacote.Itens = this.viewModel.Itens.ToList();
 
             if (this.viewModel.Pacote.Itens != null)
@@ -886,7 +884,7 @@ namespace Coletor.View
                 if (itensNotCheck.Count > 0)
                 {
                     string message = "A(s) caixas listadas foram marcadas como violadas porém não foram bipadas: " + string.Join(", ", itensNotCheck.Select(c => c.Codigo).ToList());
-                    MessageBoxResult result = MessageBox.Show(message, "Caixas Violadas", MessageBoxButton.OK);
+                    MessageBox.Show(message, "Caixas Violadas", MessageBoxButton.OK);
                 }
                 else
                 {

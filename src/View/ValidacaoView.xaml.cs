@@ -260,7 +260,7 @@ namespace Coletor.View
 
                     dgItensValidacao.SelectedIndex = -1;
                 }
-                catch (Exception e)
+                catch
                 {
                 }
             }
@@ -278,7 +278,7 @@ namespace Coletor.View
                     row.Background = Brushes.Red;
                     dgItensValidacao.SelectedIndex = -1;
                 }
-                catch (Exception e)
+                catch
                 {
 
                 }
@@ -287,8 +287,6 @@ namespace Coletor.View
 
         private void ImprimirDevolucao(System.Windows.Threading.Dispatcher dispatcher)
         {
-            PacoteClient proxy = new PacoteClient();
-
             // This replaces Pacote.Itens with only the remaining items. The complementation print
             // does the same with excess items, so the report shows whichever was printed last.
             viewModel.Pacote.Itens = viewModel.ItensCaixaBipados.Where(c => c.QtdeRestante > 0).ToList();
@@ -313,8 +311,6 @@ namespace Coletor.View
 
         private void ImprimirComplementacao(System.Windows.Threading.Dispatcher dispatcher)
         {
-            PacoteClient proxy = new PacoteClient();
-
             viewModel.Pacote.Itens = viewModel.ItensCaixaBipados.Where(c => c.QtdeExcesso > 0).ToList();
             //Coloca as caixas utilizadas no relatorio.
             if (viewModel.Pacote.Itens != null)
