@@ -2,7 +2,6 @@ using Coletor.Base;
 using Coletor.Controls;
 using Coletor.MV;
 using Coruja.Model;
-using Proxy;
 using System;
 using System.Collections.Generic;
 using System.Linq;
